@@ -35,6 +35,8 @@ namespace LanreRel.Main.ViewModels
             //Register messages
             MessengerInstance.Register<NavigationMessage>(this, NavigateTo);
             MessengerInstance.Register<NotifyBusyStatusMessage>(this, UpdateIsBusy);
+
+            CurrentViewModel = TryLogin() ? (ViewModelBase)_loginSuccessVM : _loginVM;
         }
 
         public ViewModelBase CurrentViewModel { get => _currentViewModel; set => Set(ref _currentViewModel, value); }

@@ -1,0 +1,6 @@
+namespace LanreRelClient.Common.GrpcContracts
+{
+    public partial class DeviceInfo : IDeviceInfo
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace LanreRelClient.Common.GrpcContracts
+{
+    public interface IDeviceInfo
+    {
+        string Id { get; }
+        string Name { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace LanreRelClient.Common.GrpcContracts
+{
+    public interface ILast24Stats
+    {
+        long TimeOnlineMinutes { get; }
+        float EarnedCredits { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LanreRel.Main
+{
+    public class NotifyBusyStatusMessage
+    {
+        public bool IsBusy { get; set; }
+    }
+}
