@@ -11,7 +11,7 @@ namespace LanreRel.Main
     public static class Settings
     {
         private static readonly string FilePath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LanreRel", "settings.json");
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "LanreRel", "settings.json");
 
         static Settings()
         {
