@@ -12,20 +12,30 @@ using Xunit;
 namespace LanreRel.Tests
 {
     /// <summary>
-    /// Builds the app's own host for one test. Settings' file goes to a folder of the tests' own.
+    /// Builds the app's own host for one test. Settings' file goes to a folder of the tests' own,
+    /// and the browser stand-in in stubs/ comes first on PATH.
     /// </summary>
     public static class TestHost
     {
+        private static readonly string ConfigFolder = Path.Combine(Path.GetTempPath(), "lanrerel-tests-" + Environment.ProcessId);
+
+        public static readonly string SettingsFile = Path.Combine(ConfigFolder, "LanreRel", "settings.json");
+
         static TestHost()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "lanrerel-tests-" + Environment.ProcessId);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigFolder);
+            var stubs = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "stubs"));
+            Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         }
 
         public static IServiceProvider Create()
         {
             Messenger.Reset();
             Settings.Email = null;
+            if (File.Exists(SettingsFile))
+            {
+                File.Delete(SettingsFile);
+            }
             return Program.CreateHostBuilder(new string[0]).Build().Services;
         }
 
