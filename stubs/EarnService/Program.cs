@@ -23,11 +23,12 @@ namespace EarnStandIn
         {
             var builder = WebApplication.CreateBuilder(args);
             var configuration = builder.Configuration;
-            var siteUrl = "http://localhost:" + configuration.GetValue("SitePort", 5080);
+            var sitePort = configuration.GetValue("SitePort", 5080);
+            var siteUrl = "http://localhost:" + sitePort;
             builder.WebHost.ConfigureKestrel(options =>
             {
                 options.ListenLocalhost(configuration.GetValue("GrpcPort", 50051), listen => listen.Protocols = HttpProtocols.Http2);
-                options.ListenLocalhost(configuration.GetValue("SitePort", 5080), listen => listen.Protocols = HttpProtocols.Http1);
+                options.ListenLocalhost(sitePort, listen => listen.Protocols = HttpProtocols.Http1);
             });
             builder.Services.AddGrpc();
             builder.Services.AddSingleton(new EarnState(
