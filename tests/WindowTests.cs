@@ -9,17 +9,18 @@ namespace LanreRel.Tests
     public class WindowTests : StandInTest
     {
         [Fact]
-        public async Task LoginFormSignsInOnlyLinkedDeviceAndSavesSettings()
+        public async Task LoginFormSignsInWithRightPasswordOnlyAndSavesSettings()
         {
+            await LinkDevice();
             var login = Services.Get<LoginVM>();
             login.Email = "user@example.com";
-            login.Password = "secret";
+            login.Password = "wrong";
             login.LoginCommand.Execute(null);
             Assert.True(await TestHost.WaitUntil(() => login.ErrorMessage == "Email and/or Password is wrong, try again!"));
 
-            await LinkDevice();
             var main = Services.Get<MainVM>();
             Assert.IsType<LoginVM>(main.CurrentViewModel);
+            login.Password = "secret";
             login.LoginCommand.Execute(null);
 
             Assert.True(await TestHost.WaitUntil(() => main.CurrentViewModel is LoginSuccessVM));

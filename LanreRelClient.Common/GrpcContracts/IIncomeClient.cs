@@ -7,7 +7,10 @@ namespace LanreRelClient.Common.GrpcContracts
     /// </summary>
     public interface IIncomeClient
     {
-        Task<bool> Login();
+        /// <summary>
+        /// Signs in with the email and password, when given; true once this device is linked.
+        /// </summary>
+        Task<bool> Login(string email = null, string password = null);
 
         Task Logout();
 

@@ -16,9 +16,9 @@ namespace LanreRelClient.Common.GrpcContracts
             _client = new EarnService.EarnServiceClient(GrpcChannel.ForAddress(address));
         }
 
-        public async Task<bool> Login()
+        public async Task<bool> Login(string email = null, string password = null)
         {
-            return (await _client.LoginAsync(new Empty())).Value;
+            return (await _client.LoginAsync(new LoginRequest { Email = email ?? string.Empty, Password = password ?? string.Empty })).Value;
         }
 
         public async Task Logout()

@@ -151,7 +151,7 @@ namespace LanreRel.Main.ViewModels
 
                 Task.Delay(5000).Wait();
 
-                var taskLogin = Task.Run(() => { return _earnClient.Login(); });
+                var taskLogin = Task.Run(() => { return _earnClient.Login(Email, Password); });
 
                 if (taskLogin.Result)
                 {

@@ -17,9 +17,9 @@ namespace EarnStandIn
             _state = state;
         }
 
-        public override Task<BoolValue> Login(Empty request, ServerCallContext context)
+        public override Task<BoolValue> Login(LoginRequest request, ServerCallContext context)
         {
-            return Task.FromResult(new BoolValue { Value = _state.IsLinked });
+            return Task.FromResult(new BoolValue { Value = request.Email.Length == 0 ? _state.IsLinked : _state.SignIn(request.Email, request.Password) });
         }
 
         public override Task<Empty> Logout(Empty request, ServerCallContext context)

@@ -12,6 +12,7 @@ namespace EarnStandIn
     {
         private readonly object _lock = new object();
         private readonly string _email;
+        private readonly string _password;
         private readonly float _hourlyBonusCredits;
         private readonly string _dashboardUrl;
         private bool _isLinked;
@@ -20,9 +21,10 @@ namespace EarnStandIn
         private float _earned;
         private long _onlineSeconds;
 
-        public EarnState(string email, float hourlyBonusCredits, string dashboardUrl)
+        public EarnState(string email, string password, float hourlyBonusCredits, string dashboardUrl)
         {
             _email = email;
+            _password = password;
             _hourlyBonusCredits = hourlyBonusCredits;
             DeviceId = Guid.NewGuid().ToString("N");
             _dashboardUrl = dashboardUrl + "?device=" + DeviceId;
@@ -47,6 +49,22 @@ namespace EarnStandIn
         public bool Link(string encodedDeviceId)
         {
             if (encodedDeviceId != Convert.ToBase64String(Encoding.UTF8.GetBytes(DeviceId)))
+            {
+                return false;
+            }
+            lock (_lock)
+            {
+                _isLinked = true;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Links this device when the email and password are the account's.
+        /// </summary>
+        public bool SignIn(string email, string password)
+        {
+            if (email != _email || password != _password)
             {
                 return false;
             }

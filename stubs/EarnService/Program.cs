@@ -33,6 +33,7 @@ namespace EarnStandIn
             builder.Services.AddGrpc();
             builder.Services.AddSingleton(new EarnState(
                 configuration["Email"] ?? "user@example.com",
+                configuration["Password"] ?? "secret",
                 configuration.GetValue("HourlyBonusCredits", 3.6f),
                 siteUrl + "/dashboard"));
 
