@@ -10,11 +10,12 @@ namespace LanreRel.Tests
     public class NoServiceTests
     {
         [Fact]
-        public void TrayStartReportsServiceConnectionError()
+        public void TrayStartReportsServiceConnectionErrorAndSignInWaitsForDevice()
         {
             var tray = TestHost.Create().Get<SystemTrayVM>();
 
             tray.StartCommand.Execute(null);
+            tray.LoginCommand.Execute(null);
 
             Assert.Equal("Unable to start. Service connection error!", tray.ErrorMessage);
         }

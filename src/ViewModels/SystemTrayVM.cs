@@ -333,12 +333,12 @@ namespace LanreRel.Main.ViewModels
                 return _loginCommand ?? (_loginCommand =
                   new RelayCommand(() =>
                   {
-                      // Already linked; opening the sign-in page again would be pointless.
-                      if (IsLoggedIn == true)
+                      // Already linked; opening the sign-in page again would be pointless. With no
+                      // device id yet (the service stayed unreachable), status polling fetches it.
+                      if (IsLoggedIn == true || string.IsNullOrEmpty(_deviceId))
                       {
                           return;
                       }
-                      // Throws if _deviceId is still null because the service stayed unreachable.
                       var plainTextBytes = Encoding.UTF8.GetBytes(_deviceId);
                       string encoded = Convert.ToBase64String(plainTextBytes);
                       NavigateToUrl(string.Format(UrlResource.LoginUrl, encoded));
