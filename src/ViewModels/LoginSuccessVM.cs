@@ -95,7 +95,7 @@ namespace LanreRel.Main.ViewModels
                     MainWindowVisible = true
                 });
             }
-            catch (RpcException ex)
+            catch (Exception ex) when (ex.InnerException is RpcException)
             {
                 throw new Exception("Server connection error!", ex);
             }

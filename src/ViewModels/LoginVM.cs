@@ -182,7 +182,7 @@ namespace LanreRel.Main.ViewModels
         {
             try
             {
-                var webClient = new WebClient();
+                using var webClient = new WebClient();
                 var utf8 = new UTF8Encoding();
                 var ipAddress = utf8.GetString(webClient.DownloadData("http://ipinfo.io/ip"));
                 return ipAddress;

@@ -532,6 +532,11 @@ namespace LanreRel.Main.ViewModels
             worker.DoWork += UpdateStatusWorker_DoWork;
             worker.RunWorkerCompleted += (s, e) =>
             {
+                if (e.Error != null)
+                {
+                    _logger.LogError(e.Error, "Service connection error!");
+                    return;
+                }
                 // Sets the requested state rather than a value read back; the worker loop returns
                 // only once the service matches it.
                 IsActive = runningCheck;
