@@ -121,7 +121,7 @@ namespace LanreRel.Main.ViewModels
                     // Example: 90 stored minutes, last seen 30s ago gives 5400 + 30 + 1 = 5431s,
                     // shown as 1h30m31s.
                     _timeOnlineSeconds = _last24Stats.TimeOnlineMinutes * 60 + 
-                        (long)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - _accountInfo.LastSeenOnlineUnix + 1;
+                        DateTimeOffset.UtcNow.ToUnixTimeSeconds() - _accountInfo.LastSeenOnlineUnix + 1;
                     var time = TimeSpan.FromSeconds(_timeOnlineSeconds);
 
                     // Only Hours, Minutes and Seconds are shown, so a total of 24h or more wraps
@@ -135,10 +135,10 @@ namespace LanreRel.Main.ViewModels
                     // Example: 12 earned, 3.6 credits per hour, last bonus 100s ago gives 12 + 100
                     // * 0.001 = 12.1.
                     TodayEarned = MathF.Round(_last24Stats.EarnedCredits + 
-                        ((long)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - _accountInfo.LastOnlineBonusUnix) * (_accountInfo.HourlyBonusCredits / 60f / 60f), 3);
+                        (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - _accountInfo.LastOnlineBonusUnix) * (_accountInfo.HourlyBonusCredits / 60f / 60f), 3);
                     // Formula: lastAccurateBalance + (nowUnix - lastAccurateBalanceUnix) * (hourBonus / 60 / 60)
                     Balance = MathF.Round(_accountInfo.TotalBalanceCredits + 
-                        ((long)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - _accountInfo.LastOnlineBonusUnix) * (_accountInfo.HourlyBonusCredits / 60f / 60f), 3);
+                        (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - _accountInfo.LastOnlineBonusUnix) * (_accountInfo.HourlyBonusCredits / 60f / 60f), 3);
                 }
                 else
                 {
@@ -160,9 +160,9 @@ namespace LanreRel.Main.ViewModels
             {
                 // Blocks the timer thread until the client answers. Because AutoReset is on, a
                 // slow answer can overlap the next tick.
-                var r = Task.Run(() => _earnClient.Login()).Result;
+                var isLinked = Task.Run(() => _earnClient.Login()).Result;
 
-                if (r == true)
+                if (isLinked)
                 {
                     _logger.LogDebug("User has logged in, stop polling for logging in and fetch the status, start polling for status and calculation");
 
@@ -550,20 +550,20 @@ namespace LanreRel.Main.ViewModels
         {
             try
             {
-                // Item4 holds the device. Without it nothing is updated, and the previous values
+                // DeviceInfo holds the device. Without it nothing is updated, and the previous values
                 // stay visible.
-                var r = Task.Run(() => _earnClient.GetStatus()).Result;
+                var status = Task.Run(() => _earnClient.GetStatus()).Result;
 
-                if (r.Item4 != null)
+                if (status.DeviceInfo != null)
                 {
-                    DeviceName = r.Item4.Name;
-                    _deviceId = r.Item4.Id;
-                    _accountInfo = r.Item3;
-                    // Item3 may be null, meaning no linked account; Email then becomes null, which
+                    DeviceName = status.DeviceInfo.Name;
+                    _deviceId = status.DeviceInfo.Id;
+                    _accountInfo = status.AccountInfo;
+                    // AccountInfo may be null, meaning no linked account; Email then becomes null, which
                     // the constructor reads as logged out.
-                    Email = r.Item3?.Email;
-                    IsActive = r.Item1;
-                    Last24Stats = r.Item3?.Last24Stats;
+                    Email = status.AccountInfo?.Email;
+                    IsActive = status.IsActive;
+                    Last24Stats = status.AccountInfo?.Last24Stats;
                 }
             }
             catch (Exception ex) when (ex.InnerException is RpcException)
@@ -575,21 +575,21 @@ namespace LanreRel.Main.ViewModels
         private void UpdateStatusWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Starts as the opposite of the target, so the loop runs at least once.
-            bool initial = !(bool)e.Argument;
+            bool isActive = !(bool)e.Argument;
 
             // No timeout: if the service never reaches the target state, this worker loops
             // forever.
-            while (initial != ((bool)e.Argument))
+            while (isActive != ((bool)e.Argument))
             {
                 // 5s between checks, so confirmation takes at least 5s.
                 Task.Delay(5000).Wait();
-                var r = Task.Run(() => _earnClient.GetStatus()).Result;
+                var status = Task.Run(() => _earnClient.GetStatus()).Result;
 
                 // The reported state is used only when account info is present. Otherwise the loop
                 // keeps waiting.
-                if (r.Item3 != null)
+                if (status.AccountInfo != null)
                 {
-                    initial = r.Item1;
+                    isActive = status.IsActive;
                 }
             }
         }
