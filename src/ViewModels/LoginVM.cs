@@ -147,8 +147,6 @@ namespace LanreRel.Main.ViewModels
         {
             try
             {
-                BackgroundWorker senderWorker = sender as BackgroundWorker;
-
                 Task.Delay(5000).Wait();
 
                 var taskLogin = Task.Run(() => { return _earnClient.Login(Email, Password); });
@@ -184,8 +182,7 @@ namespace LanreRel.Main.ViewModels
             {
                 using var webClient = new WebClient();
                 var utf8 = new UTF8Encoding();
-                var ipAddress = utf8.GetString(webClient.DownloadData("http://ipinfo.io/ip"));
-                return ipAddress;
+                return utf8.GetString(webClient.DownloadData("http://ipinfo.io/ip"));
             }
             catch (Exception)
             {

@@ -36,7 +36,7 @@ namespace LanreRel.Main.ViewModels
             MessengerInstance.Register<NavigationMessage>(this, NavigateTo);
             MessengerInstance.Register<NotifyBusyStatusMessage>(this, UpdateIsBusy);
 
-            CurrentViewModel = TryLogin() ? (ViewModelBase)_loginSuccessVM : _loginVM;
+            CurrentViewModel = TryLogin() ? _loginSuccessVM : _loginVM;
         }
 
         public ViewModelBase CurrentViewModel { get => _currentViewModel; set => Set(ref _currentViewModel, value); }
